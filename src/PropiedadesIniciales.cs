@@ -1,0 +1,90 @@
+using UnityEngine;
+
+public class PropiedadesIniciales : MonoBehaviour {
+
+	Component[] colliders;
+
+	/// <summary>
+	/// Turns on every collider on this object and its children.
+	/// </summary>
+	void Estableciendo () {
+		colliders = GetComponentsInChildren<Collider> ();
+		foreach (Collider coll in colliders){
+			coll.enabled = true;
+		}
+	}
+
+	/// <summary>
+	/// Lowers the ramp 0.1 units at a time, all within one frame, until IsTouchingFloor is true at
+	/// all four markers. The children Front, Rear, Left and Right must exist.
+	/// </summary>
+	void AlignRampToFloor(){
+		Transform Front = transform.Find ("Front");
+		Transform Rear = transform.Find ("Rear");
+
+		Transform Left = transform.Find ("Left");
+		Transform Right = transform.Find ("Right");
+
+		Vector3 offset = new Vector3(0, -0.1f, 0);
+
+		while (!IsTouchingFloor (Front.position) || !IsTouchingFloor(Rear.position) || !IsTouchingFloor(Left.position) || !IsTouchingFloor(Right.position)) {
+			transform.position += offset;
+		}
+	}
+
+	void AlignTotemToFloor(){
+		Transform cono1 = transform.Find ("cono_1");
+		Transform cono2 = transform.Find ("cono_2");
+
+		AlignToFloorOnly (cono1);
+		AlignToFloorOnly (cono2);
+	}
+
+	/// <summary>
+	/// Lifts the object 8 units, then drops it onto the terrain hit within 50 units below. On a
+	/// miss the object is destroyed immediately.
+	/// </summary>
+	public void AlignToFloorOnly(Transform trans) {
+		trans.position += Vector3.up * 8;
+		RaycastHit hit;
+		int layer1 = LayerMask.NameToLayer("Terrain");
+		int layerMask1 = 1 << layer1;
+
+		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, layerMask1)) {
+			trans.position = hit.point;
+		} else {
+			DestroyImmediate(trans.gameObject);
+		}
+	}
+
+	/// <summary>
+	/// Lifts the object 50 units and casts down against both Terrain and Obstacles. On a hit it
+	/// rests 1 unit above the surface.
+	/// </summary>
+	public void AlignToFloor(Transform trans) {
+		trans.position += Vector3.up * 50;
+		float offsetY = 1;
+		RaycastHit hit;
+		int layer1 = LayerMask.NameToLayer("Terrain");
+		int layer2 = LayerMask.NameToLayer("Obstacles");
+		int layerMask1 = 1 << layer1;
+		int layerMask2 = 1 << layer2;
+		int finalMask = layerMask1 | layerMask2;
+		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, finalMask)) {
+			trans.position = hit.point + (Vector3.up * offsetY);
+		}
+	}
+
+	/// <summary>
+	/// Returns false when terrain lies within 50 units below pos, and true otherwise.
+	/// </summary>
+	bool IsTouchingFloor(Vector3 pos) {
+		RaycastHit hit;
+		if (Physics.Raycast (pos, Vector3.down, out hit, 50, 1 << LayerMask.NameToLayer("Terrain"))) {
+			return false;
+		} else {
+			return true;
+		}
+	}
+
+}
