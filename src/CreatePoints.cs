@@ -22,7 +22,8 @@ public class CreatePoints : MonoBehaviour {
 	
 	// Use this for initialization
 	void Start () {
-	
+		cameraSecond = GameObject.Find ("Camera Second").camera;
+		script = FindObjectOfType (typeof(RoadObjectScript)) as RoadObjectScript;
 		}
 	
 		// Update is called once per frame
@@ -508,6 +509,7 @@ public class CreatePoints : MonoBehaviour {
 			}
 			else if (turnDiff.x < -turnThreshold)
 			{
+				CastTurn ("left", currentPosition, turnDiff.normalized);
 			}
 			temp = currentPosition;
 		}
