@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 
-public static class Program {
+public static partial class Program {
 	public static int Main(string[] args) {
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		var options = new Dictionary<string, string>();
@@ -19,6 +19,8 @@ public static class Program {
 				int.Parse(option("dinero", "5")), option("track", null), int.Parse(option("index", "0")), int.Parse(option("seed", "1")));
 			return 0;
 		}
+		if (args.Length > 0 && args[0] == "intro") return Intro(option);
+		Console.WriteLine("usage: intro [--platform editor|android|iphone] [--players FILE] [--verbose yes]");
 		Console.WriteLine("usage: road [--points X,Z;...] [--obstacles TYPE@X,Z;...] [--dinero N] [--track FILE --index N] [--seed N] [--verbose yes]");
 		return 2;
 	}
