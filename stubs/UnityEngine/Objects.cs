@@ -359,7 +359,7 @@ namespace UnityEngine {
 				for (int i = 0; i < copy.Length; i++) copy.SetValue(CopyValue(copy.GetValue(i), map), i);
 				return copy;
 			}
-			if (value != null && value.GetType().IsClass && value.GetType().IsSerializable && !(value is string))
+			if (value != null && value.GetType().IsClass && Attribute.IsDefined(value.GetType(), typeof(SerializableAttribute)) && !(value is string))
 				return value.GetType().GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(value, null);
 			return value;
 		}
