@@ -93,9 +93,8 @@ namespace UnityEngine {
 
 	public class Collider : Component {
 		public bool enabled = true, isTrigger;
-		internal virtual Bounds WorldBounds { get { return new Bounds(transform.position, Vector3.zero); } }
+		public virtual Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 		internal virtual Vector3[] WorldTriangles { get { return new Vector3[0]; } }
-		public Bounds bounds { get { return WorldBounds; } }
 	}
 
 	public class MeshCollider : Collider {
@@ -111,20 +110,18 @@ namespace UnityEngine {
 		}
 
 		// The mesh's triangles in world space, three corners each, kept until the mesh or transform changes.
-		internal override Vector3[] WorldTriangles {
-			get {
-				if (sharedMesh == null) return new Vector3[0];
-				var k = Tuple.Create(sharedMesh, sharedMesh.version, transform.position, transform.rotation, transform.lossyScale);
-				if (!k.Equals(key)) {
-					Vector3[] v = sharedMesh.vertices.Select(transform.TransformPoint).ToArray();
-					world = sharedMesh.triangles.Select(i => v[i]).ToArray();
-					worldBounds = Bounds.FromPoints(v);
-					key = k;
-				}
-				return world;
-			}
+		internal override Vector3[] WorldTriangles { get { Refresh(); return world; } }
+		public override Bounds bounds { get { Refresh(); return worldBounds; } }
+
+		void Refresh() {
+			if (sharedMesh == null) { world = new Vector3[0]; worldBounds = new Bounds(transform.position, Vector3.zero); return; }
+			var k = Tuple.Create(sharedMesh, sharedMesh.version, transform.position, transform.rotation, transform.lossyScale);
+			if (k.Equals(key)) return;
+			Vector3[] v = sharedMesh.vertices.Select(transform.TransformPoint).ToArray();
+			world = sharedMesh.triangles.Select(i => v[i]).ToArray();
+			worldBounds = Bounds.FromPoints(v);
+			key = k;
 		}
-		internal override Bounds WorldBounds { get { Vector3[] t = WorldTriangles; return worldBounds; } }
 	}
 
 	public class Rigidbody : Component {

@@ -17,7 +17,7 @@ namespace UnityEngine {
 		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance = float.PositiveInfinity, int layerMask = DefaultRaycastLayers) {
 			var hits = new List<RaycastHit>();
 			foreach (Collider c in Colliders(layerMask)) {
-				if (!HitsBox(ray, c.WorldBounds, maxDistance)) continue;
+				if (!HitsBox(ray, c.bounds, maxDistance)) continue;
 				Vector3[] t = c.WorldTriangles;
 				RaycastHit best = new RaycastHit { distance = float.PositiveInfinity };
 				for (int i = 0; i + 2 < t.Length; i += 3) {
@@ -46,7 +46,7 @@ namespace UnityEngine {
 
 		public static Collider[] OverlapSphere(Vector3 position, float radius, int layerMask = AllLayers) {
 			return Colliders(layerMask).Where(c => {
-				Bounds b = c.WorldBounds;
+				Bounds b = c.bounds;
 				if ((Vector3.Max(b.min, Vector3.Min(position, b.max)) - position).sqrMagnitude > radius * radius) return false;
 				Vector3[] t = c.WorldTriangles;
 				for (int i = 0; i + 2 < t.Length; i += 3)
@@ -115,7 +115,7 @@ namespace UnityEngine {
 					Collider a = all[i], b = all[j];
 					if (a == null || b == null || (!a.isTrigger && !b.isTrigger) || a.gameObject == b.gameObject) continue;
 					if (a.GetComponent<Rigidbody>() == null && b.GetComponent<Rigidbody>() == null) continue;
-					if (!a.WorldBounds.Intersects(b.WorldBounds)) continue;
+					if (!a.bounds.Intersects(b.bounds)) continue;
 					a.SendMessage("OnTriggerStay", b, SendMessageOptions.DontRequireReceiver);
 					b.SendMessage("OnTriggerStay", a, SendMessageOptions.DontRequireReceiver);
 				}
