@@ -82,7 +82,7 @@ public static partial class Program {
 		Console.WriteLine("8. Track");
 		scene.BuildTrack();
 		Console.WriteLine("   boundary slices " + Count("Boundaries") + ", scenery left " + Named("Roca_Escenario").Length + ", vegetation left " + Vegetation() + ", bushes with collider " + Count("Vegetation") + ", coins " + UnityEngine.Object.FindObjectsOfType(typeof(RestarSumarPuntos)).Length);
-		foreach (GameObject c in Named("Checkpoint-")) Console.WriteLine("   " + c.name + " at " + c.transform.position);
+		foreach (GameObject c in Named("Checkpoint-")) Console.WriteLine("   " + c.name + " at " + c.transform.position + ", index " + c.GetComponent<Checkpoint>().index);
 		Console.WriteLine("   turn arrows " + Named("FlechaDerecha").Length + ", turn walls " + Named("WallTurn_").Length);
 
 		Console.WriteLine("9. Driving");

@@ -90,6 +90,7 @@ public class RoadScene {
 		Host.Asset("Props/FlechaDerecha", () => new GameObject("FlechaDerecha"));
 		Host.Asset("Props/MetaNueva", () => {
 			GameObject meta = new GameObject("MetaNueva");
+			meta.AddComponent<Checkpoint>();
 			Child(meta, "LeftFoot", new Vector3(-4, 0, 0));
 			Child(meta, "RightFoot", new Vector3(4, 0, 0));
 			return meta;

@@ -200,6 +200,8 @@ public class RoadSceneTests {
 		Assert.Equal(new Vector2(esperado.x, esperado.z), new Vector2(tres.position.x, tres.position.z));
 		Assert.Equal(new Vector2(inicio.x, inicio.z), new Vector2(cero.position.x, cero.position.z));
 		Assert.True(Vector3.Angle(tres.forward, scene.spline.GetTangent(0.5f)) < 10);
+		Assert.Equal(3, tres.GetComponent<Checkpoint>().index);
+		Assert.Equal(0, cero.GetComponent<Checkpoint>().index);
 		foreach (string pie in new[] { "LeftFoot", "RightFoot" })
 			Assert.True(tres.Find(pie).position.y < Ground(tres.Find(pie).position));
 	}
