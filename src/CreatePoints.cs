@@ -638,7 +638,7 @@ public class CreatePoints : MonoBehaviour {
 		float anguloMinimoSuave = 0.25f*Mathf.PI/180;
 		float accumAngle = 0;
 		Wall currentWall = null;
-		while( currentVertex < sourceMesh.vertices.Length )
+		while( currentVertex < sourceMesh.vertices.Length + flatVertex )
 		{
 			int firstVertex = (currentVertex  + 0) % sourceMesh.vertices.Length;
 			int secondVertex = (currentVertex + 2) % sourceMesh.vertices.Length;
@@ -671,8 +671,8 @@ public class CreatePoints : MonoBehaviour {
 		Wall.BuildWalls();
 	}
 	/// <summary>
-	/// Every Wall registers itself in wallsList on construction. Nothing here clears that list, so
-	/// BuildWalls builds every Wall created so far.
+	/// Every Wall registers itself in wallsList on construction. BuildWalls builds them and clears
+	/// the list, so a later run builds only its own walls.
 	/// </summary>
 	public class Wall
 	{
@@ -772,6 +772,7 @@ public class CreatePoints : MonoBehaviour {
 				newMaterial.SetTextureScale ("_MainTex", new Vector2(20 * (Application.loadedLevelName=="DriveTesting"?-1:1), 1));
 				counter++;
 			}
+			wallsList.Clear();
 		}
 	}
 

@@ -223,6 +223,15 @@ public class RoadSceneTests {
 		Assert.Equal(20, wall.renderer.sharedMaterial.GetTextureScale("_MainTex").x);
 		Host.Seconds(1);
 		Assert.Equal(0.5f, wall.renderer.material.GetTextureOffset("_MainTex").x, 2);
+
+		// A new track whose first corner comes before the flat portion: four walls, its own only.
+		scene = new RoadScene();
+		foreach (float[] p in new[] { new float[] { 85, -90 }, new float[] { 90, -90 }, new float[] { 90, 90 }, new float[] { -90, 90 }, new float[] { -90, -90 } })
+			scene.Click(p[0], p[1]);
+		CreatePoints.CreateTurnWalls();
+		GameObject[] walls = Named("WallTurn_");
+		Assert.Equal(4, walls.Length);
+		Assert.Contains(walls, w => w.GetComponent<MeshFilter>().sharedMesh.vertices.Any(v => (v - new Vector3(90, v.y, -90)).magnitude < 5));
 	}
 
 	[Fact]
