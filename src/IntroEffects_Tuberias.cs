@@ -437,9 +437,9 @@ public class IntroEffects_Tuberias : MonoBehaviour
         {
             myTransform.position = Vector3.SmoothDamp(myTransform.position, initialPosition, ref inverseSmoothEaseArgs.currentVelocity, inverseSmoothEaseArgs.easeTime);
         }
-        // The end test is relative to the distance of initialPosition from the world origin. With
-        // that distance at 50, the effect ends within 0.4 units of the start point.
-        if (((initialPosition - myTransform.position).magnitude) / (initialPosition).magnitude < minError && showOffOnEndingEffect == true)
+        // Remaining distance divided by easeLength. With easeLength 100, the effect ends within
+        // 0.8 units of the start point.
+        if (((initialPosition - myTransform.position).magnitude) / inverseSmoothEaseArgs.easeLength < minError && showOffOnEndingEffect == true)
         {
             ShowOff();
         }
@@ -534,7 +534,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
             if (showOffOnEndingEffect == true)
             {
                 ShowOff();
-                myTransform.position = Vector3.Lerp(initialPosition, initialPosition + linearEaseArgs.direction * linearEaseArgs.easeLength, 1);
+                myTransform.position = Vector3.Lerp(initialPosition, initialPosition + (linearEaseArgs.isEffectLocal ? myTransform.TransformDirection(linearEaseArgs.direction) : linearEaseArgs.direction) * linearEaseArgs.easeLength, 1);
                 // Moving the start to the end point makes a later restart begin from where this
                 // run stopped.
                 initialPosition = myTransform.position;
@@ -621,6 +621,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
             }
             else
             {
+                transformRelativeDirection = accelerationEaseArgs.direction.normalized;
                 destination = myTransform.position + (accelerationEaseArgs.direction.normalized * accelerationEaseArgs.easeLength);
             }
         }
@@ -636,6 +637,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
             }
             else
             {
+                transformRelativeDirection = accelerationEaseArgs.direction.normalized;
                 destination = Vector3Object.ToVector3(destination) + (accelerationEaseArgs.direction.normalized * accelerationEaseArgs.easeLength);
             }
         }
@@ -646,25 +648,24 @@ public class IntroEffects_Tuberias : MonoBehaviour
 
     void AccelerationEase()
     {
-        // Velocity is added to the position each frame without Time.deltaTime, so speed depends on
-        // frame rate. With acceleration 9.31 at 60 fps, the object moves about 9.31 units per
-        // frame after one second.
+        // Velocity is in units per second, so the position moves by it times Time.deltaTime. With
+        // acceleration 9.31, the object moves about 9.31 units per second after one second.
         accelerationEaseArgs.velocity += accelerationEaseArgs.acceleration * Time.deltaTime;
 
         if (accelerationEaseArgs.isEffectLocal == true)
         {
             // Uses the direction cached at initialization, so rotating the object during the ease
             // does not bend its path.
-            myTransform.position += transformRelativeDirection * accelerationEaseArgs.velocity;
+            myTransform.position += transformRelativeDirection * accelerationEaseArgs.velocity * Time.deltaTime;
         }
         else
         {
-            myTransform.position += accelerationEaseArgs.direction.normalized * accelerationEaseArgs.velocity;
+            myTransform.position += accelerationEaseArgs.direction.normalized * accelerationEaseArgs.velocity * Time.deltaTime;
         }
 
         // The run ends once the object passes the destination along the cached direction, so it
-        // may overshoot by up to one frame's step. At about 9 units per frame, it can stop about 9
-        // units past.
+        // may overshoot by up to one frame's step. With easeLength 100 at 60 fps, that is under one
+        // unit.
         Vector3 dummyVector = (myTransform.position - Vector3Object.ToVector3(destination));
         Vector3 dummyVector2 = accelerationEaseArgs.easeLength * -transformRelativeDirection;
         //Cuando el vector apunta en dirección contraria a la que era en un inicio, entonces se termina el efecto
@@ -909,6 +910,9 @@ public class IntroEffects_Tuberias : MonoBehaviour
                 case Effect.ACCELERATION_EASE:
                     OnInitialize += InitializeAccelerationEase;
                     break;     
+                case Effect.POP_FADE:
+                    OnInitialize += InitializePopFade;
+                    break;
                 case Effect.SHRINK:
                     OnInitialize += InitializeShrink;
                     break;

@@ -25,11 +25,11 @@ public class IntroSceneTests {
 	}
 
 	// An effect whose Clear makes the intro idle and destroys it.
-	static IntroEffects_Tuberias Notice(Effect effect, bool onStart) {
+	static IntroEffects_Tuberias Notice(Effect effect, bool onStart, float z = 50) {
 		Host.Reset();
 		GameObject manager = new GameObject("SceneManagerIntro");
 		manager.AddComponent<SceneManagerIntro>();
-		return IntroScene.Make("Aviso", effect, new Vector3(0, 0, 50), e => {
+		return IntroScene.Make("Aviso", effect, new Vector3(0, 0, z), e => {
 			e.initializeOnStart = onStart;
 			e.destroyOnShowOff = true;
 			e.OnClearBehaviours = new[] { manager };
@@ -153,17 +153,22 @@ public class IntroSceneTests {
 	[InlineData(Effect.LINEAR_EASE, false, 150, 1)]
 	[InlineData(Effect.SMOOTH_EASE, true, 150, 1)]
 	[InlineData(Effect.INVERSE_SMOOTH_EASE, false, 50, 1)]
-	[InlineData(Effect.ACCELERATION_EASE, true, 153, 1)]
+	[InlineData(Effect.ACCELERATION_EASE, true, 150, 1)]
+	[InlineData(Effect.ACCELERATION_EASE, false, 150, 1, false)]
+	[InlineData(Effect.INVERSE_SMOOTH_EASE, true, 0, 1, true, 0)]
+	[InlineData(Effect.LINEAR_EASE, true, 50, 1, true, 50, 90)]
 	[InlineData(Effect.POP_FADE, false, 50, 2.45)]
 	[InlineData(Effect.SHRINK, true, 50, 0)]
 	[InlineData(Effect.POP, false, 50, 1)]
 	[InlineData(Effect.SHRINK_POP, true, 50, 1)]
-	public void EveryEffectRunsOverFramesAndEndsThroughShowOff(Effect effect, bool onStart, float z, float scale) {
-		IntroEffects_Tuberias e = Notice(effect, onStart);
+	public void EveryEffectRunsOverFramesAndEndsThroughShowOff(Effect effect, bool onStart, float z, float scale, bool local = true, float at = 50, float turn = 0) {
+		IntroEffects_Tuberias e = Notice(effect, onStart, at);
+		e.linearEaseArgs.isEffectLocal = e.inverseSmoothEaseArgs.isEffectLocal = e.accelerationEaseArgs.isEffectLocal = local;
 		Transform t = e.transform;
+		t.rotation = Quaternion.Euler(0, turn, 0);
 		if (!onStart) {
 			Host.Frames(5);
-			Assert.Equal(new Vector3(0, 0, 50), t.position);
+			Assert.Equal(new Vector3(0, 0, at), t.position);
 			e.ShowUp();
 		}
 		int frames = 0;
@@ -189,5 +194,13 @@ public class IntroSceneTests {
 		Host.Seconds(2);
 		Assert.False(e);
 		Assert.Equal(Estado.IDLE, SceneManagerIntro.instance.estado);
+
+		// A pop fade shows up again too.
+		e = Notice(Effect.POP_FADE, false);
+		e.ShowUpOnly();
+		Host.Seconds(2);
+		e.ShowUp();
+		Host.Seconds(2);
+		Assert.False(e);
 	}
 }
