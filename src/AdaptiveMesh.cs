@@ -255,10 +255,9 @@ public class AdaptiveMesh : MonoBehaviour
 					else if (hitLayer == "Terrain")
 						floorHit = hit;
 				}
-				if (!validSpot)
+				if (!validSpot && floorHit.collider != null)
 				{
-					// If no terrain was hit, floorHit is left at its default and the prop is
-					// placed at the world origin.
+					// floorHit has a collider only when terrain was hit, so a spot off the terrain gets no prop.
 					UnityEngine.Object prop = Resources.Load(props[UnityEngine.Random.Range(0, props.Length)]);
 					System.Object instance = Instantiate(prop, floorHit.point, Quaternion.identity);
 				}
@@ -282,7 +281,7 @@ public class AdaptiveMesh : MonoBehaviour
 					else if (hitLayer == "Terrain")
 						floorHit = hit;
 				}
-				if (!validSpot)
+				if (!validSpot && floorHit.collider != null)
 				{
 					
 					UnityEngine.Object prop = Resources.Load(props[UnityEngine.Random.Range(0, props.Length)]);

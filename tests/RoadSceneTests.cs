@@ -153,6 +153,13 @@ public class RoadSceneTests {
 		Assert.Equal(14, GameObject.Find("Exit_Floor").GetComponent<MeshFilter>().sharedMesh.vertexCount);
 		Assert.False(scene.path.renderer.enabled);
 		Assert.NotEmpty(Object.FindObjectsOfType(typeof(PropBillboard)));
+
+		// Beside a road at the terrain's edge, a spot with no terrain under it gets no prop.
+		scene = new RoadScene();
+		foreach (float[] p in Loop) scene.Click(p[0] * 1.55f, p[1] * 1.55f);
+		scene.SacarBotones();
+		scene.path.GetComponent<AdaptiveMesh>().ReplaceMeshAddVegetation();
+		Assert.All(Object.FindObjectsOfType(typeof(PropBillboard)), p => Assert.NotEqual(Vector3.zero, ((PropBillboard)p).transform.position));
 	}
 
 	[Fact]
