@@ -377,14 +377,16 @@ public class CreatePoints : MonoBehaviour {
 							//Checamos que la moneda no caiga en una rampa
 							Ray ray = new Ray(flecha.transform.position, Vector3.down);
 							// Rays start one unit above the spline and reach 20 units down. A
-							// ramp, log or cone below drops the coin; otherwise it rests 1.3 above
-							// the terrain hit.
+							// ramp, log or cone below, or no terrain, drops the coin; otherwise it
+							// rests 1.3 above the terrain hit.
 							RaycastHit[] hits = Physics.RaycastAll(ray, 20);
 							Vector3 terrainPos = Vector3.zero;
 							bool generaMoneda = true;
+							bool hayTerreno = false;
 							foreach(RaycastHit hit in hits){
 									if(hit.collider.gameObject.name.Contains("Terrain")){
 											terrainPos = hit.point;
+											hayTerreno = true;
 										}
 									if(hit.collider.gameObject.name.Contains("Rampa")){
 											generaMoneda = false;
@@ -396,7 +398,7 @@ public class CreatePoints : MonoBehaviour {
 										generaMoneda = false;
 									}
 								}
-							if(generaMoneda){
+							if(generaMoneda && hayTerreno){
 									flecha.transform.position = terrainPos + distanceY*Vector3.up;
 								}else{
 										DestroyImmediate(flecha.gameObject);

@@ -8,9 +8,9 @@ public class RoadSceneTests {
 		new float[] { 0, -90 }, new float[] { 70, -60 }, new float[] { 95, 10 }, new float[] { 60, 80 },
 		new float[] { -10, 95 }, new float[] { -80, 60 }, new float[] { -95, -10 }, new float[] { -60, -70 } };
 
-	static RoadScene Drawn() {
+	static RoadScene Drawn(float scale = 1) {
 		RoadScene scene = new RoadScene();
-		foreach (float[] p in Loop) scene.Click(p[0], p[1]);
+		foreach (float[] p in Loop) scene.Click(p[0] * scale, p[1] * scale);
 		scene.SacarBotones();
 		return scene;
 	}
@@ -155,9 +155,7 @@ public class RoadSceneTests {
 		Assert.NotEmpty(Object.FindObjectsOfType(typeof(PropBillboard)));
 
 		// Beside a road at the terrain's edge, a spot with no terrain under it gets no prop.
-		scene = new RoadScene();
-		foreach (float[] p in Loop) scene.Click(p[0] * 1.55f, p[1] * 1.55f);
-		scene.SacarBotones();
+		scene = Drawn(1.55f);
 		scene.path.GetComponent<AdaptiveMesh>().ReplaceMeshAddVegetation();
 		Assert.All(Object.FindObjectsOfType(typeof(PropBillboard)), p => Assert.NotEqual(Vector3.zero, ((PropBillboard)p).transform.position));
 	}
@@ -195,6 +193,12 @@ public class RoadSceneTests {
 		rampa.transform.position = new Vector3(0, -20, 0);
 		CreatePoints.AddMoney();
 		Assert.Empty(Object.FindObjectsOfType(typeof(RestarSumarPuntos)));
+
+		// Beside a road at the terrain's edge, a coin with no terrain under it is dropped.
+		scene = Drawn(1.55f);
+		PlayerPrefs.SetInt("Dinero", 5);
+		CreatePoints.AddMoney();
+		Assert.All(Object.FindObjectsOfType(typeof(RestarSumarPuntos)), c => Assert.NotEqual(new Vector3(0, 1.3f, 0), ((RestarSumarPuntos)c).transform.position));
 	}
 
 	[Fact]
