@@ -257,7 +257,8 @@ public class AdaptiveMesh : MonoBehaviour
 				}
 				if (!validSpot && floorHit.collider != null)
 				{
-					// floorHit has a collider only when terrain was hit, so a spot off the terrain gets no prop.
+					// floorHit has a collider only when terrain was hit, so a spot off the terrain
+					// gets no prop.
 					UnityEngine.Object prop = Resources.Load(props[UnityEngine.Random.Range(0, props.Length)]);
 					System.Object instance = Instantiate(prop, floorHit.point, Quaternion.identity);
 				}
