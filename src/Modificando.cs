@@ -58,7 +58,7 @@ public class Modificando : MonoBehaviour {
 	public struct ObstacleInfo {
 		public Transform obstacle;
 
-		public Vector3 nearestVertx;
+		public Vector3 nearestVertex;
 
 		public float minSqrDistance;
 
@@ -67,7 +67,7 @@ public class Modificando : MonoBehaviour {
 		public ObstacleInfo (Transform obstacle, Vector3 nearestVertex, float minSqrDistance, int vertexIndex)
 		{
 			this.obstacle = obstacle;
-			this.nearestVertx = nearestVertex;
+			this.nearestVertex = nearestVertex;
 			this.minSqrDistance = minSqrDistance;
 			this.vertexIndex = vertexIndex;
 		}
@@ -106,7 +106,7 @@ public class Modificando : MonoBehaviour {
 	/// destroyed on the spot.
 	/// </summary>
 	public void AlignObstacles() {
-		CurvySpline component = GameObject.Find ("MouseBuilderSpline").GetComponent<CurvySpline> ();
+		CurvySpline spline = GameObject.Find ("MouseBuilderSpline").GetComponent<CurvySpline> ();
 
 		foreach (ObstacleInfo info in obstaclesList) {
 			if (info.obstacle == null) {
@@ -119,18 +119,18 @@ public class Modificando : MonoBehaviour {
 
 			// Sideways offset from the road centre, in world units. Logs use 1.8 times this, which
 			// is 7.2.
-			float num = 4f;
-			float nearestPointTF = component.GetNearestPointTF (info.obstacle.position);
-			Vector3 vector = component.Interpolate (nearestPointTF);
+			float sideOffset = 4f;
+			float nearestPointTF = spline.GetNearestPointTF (info.obstacle.position);
+			Vector3 nearestPoint = spline.Interpolate (nearestPointTF);
 			// The forward direction is the chord to a point 0.005 further along the spline in TF.
-			Vector3 vector2 = (component.Interpolate (nearestPointTF + 0.005f) - component.Interpolate (nearestPointTF)).normalized;
+			Vector3 roadDirection = (spline.Interpolate (nearestPointTF + 0.005f) - spline.Interpolate (nearestPointTF)).normalized;
 
-			info.obstacle.forward = vector2;
+			info.obstacle.forward = roadDirection;
 
 			if(info.obstacle.gameObject.name.Contains("Troncos")){
 				// Rotating the tangent by -90° about Y gives a side direction, and the log is
 				// placed 7.2 units that way from the centre line.
-				info.obstacle.position = vector + Quaternion.Euler (0, -90, 0) * vector2 * num * 1.8f;
+				info.obstacle.position = nearestPoint + Quaternion.Euler (0, -90, 0) * roadDirection * sideOffset * 1.8f;
 
 				RaycastHit hit;
 				// The ray starts 8 units above and reaches 50 units down, and only the Terrain
@@ -141,7 +141,7 @@ public class Modificando : MonoBehaviour {
 					// composed on top of that tilt.
 					info.obstacle.position = hit.point + (Vector3.down * 0.05f);
 					info.obstacle.up = hit.normal;
-					info.obstacle.rotation *= Quaternion.LookRotation (vector2);
+					info.obstacle.rotation *= Quaternion.LookRotation (roadDirection);
 					info.obstacle.BroadcastMessage ("AlignCoinToFloorOnly", SendMessageOptions.DontRequireReceiver);
 					continue;
 				} else {
@@ -153,7 +153,7 @@ public class Modificando : MonoBehaviour {
 			}
 
 			if (info.obstacle.gameObject.name.Contains ("Piedras")) {
-				info.obstacle.position = vector;
+				info.obstacle.position = nearestPoint;
 				info.obstacle.BroadcastMessage ("AlignRock", SendMessageOptions.DontRequireReceiver);
 				info.obstacle.BroadcastMessage ("AlignCoinToFloorOnly", SendMessageOptions.DontRequireReceiver);
 				continue;
@@ -164,11 +164,11 @@ public class Modificando : MonoBehaviour {
 			// is roughly 30/30/40.
 			float auxAleatorio = UnityEngine.Random.Range (0f, 100f);
 			if (auxAleatorio > 30f && auxAleatorio < 60f) {
-				info.obstacle.position = vector + (Quaternion.Euler (0, -90, 0) * vector2) * num;
+				info.obstacle.position = nearestPoint + (Quaternion.Euler (0, -90, 0) * roadDirection) * sideOffset;
 			} else if (auxAleatorio <= 30f) {
-				info.obstacle.position = vector + (Quaternion.Euler (0, 90, 0) * vector2) * num;
+				info.obstacle.position = nearestPoint + (Quaternion.Euler (0, 90, 0) * roadDirection) * sideOffset;
 			} else {
-				info.obstacle.position = vector;
+				info.obstacle.position = nearestPoint;
 			}
 
 			if (info.obstacle.gameObject.name.Contains ("Conos")) {
@@ -180,7 +180,7 @@ public class Modificando : MonoBehaviour {
 				RaycastHit hit2;
 				if (Physics.Raycast (info.obstacle.position + (Vector3.up * 10), Vector3.down, out hit2, 50f, 1 << LayerMask.NameToLayer("Terrain"))) {
 					info.obstacle.up = hit2.normal;
-					info.obstacle.rotation *= Quaternion.LookRotation (vector2);
+					info.obstacle.rotation *= Quaternion.LookRotation (roadDirection);
 					info.obstacle.BroadcastMessage ("AlignRampToFloor", SendMessageOptions.DontRequireReceiver);
 					info.obstacle.BroadcastMessage ("AlignCoinToFloor", SendMessageOptions.DontRequireReceiver);
 					info.obstacle.BroadcastMessage ("AlignCoinUp", SendMessageOptions.DontRequireReceiver);
@@ -223,17 +223,14 @@ public class Modificando : MonoBehaviour {
 				// keeps its default value, with its point at the origin.
 				Physics.Raycast (ray, out raycastHit, 1E+06f);
 
-				Vector3 position = cameraSecond.transform.position - raycastHit.point;
-				Vector3 normalized = position.normalized;
-				Vector3 vectorDif = new Vector3 (normalized.x, 0f, normalized.z);
-				Camera component = GameObject.Find ("CameraObstaculosGUI").camera;
+				Camera cameraGUI = GameObject.Find ("CameraObstaculosGUI").camera;
 
 				switch (SceneManagerRoad.instance.accion) {
 				case SceneManagerRoad.AccionesConCamino.PIEDRAS:
 					// Projects the hit point into the GUI camera's viewport and places the preview
 					// 10 units along that ray, so the model shows under the cursor in the overlay
 					// camera.
-					Ray posModelGUI_Piedras = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+					Ray posModelGUI_Piedras = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 					piedras.position = posModelGUI_Piedras.GetPoint(10f);
 					// Placement happens when the mouse button is released. The second cast is
 					// limited by layerCamino. On a miss nothing is placed, but the action is still
@@ -243,10 +240,10 @@ public class Modificando : MonoBehaviour {
 							ParentAndStoreObstacle (Instantiate (prefabPiedras, raycastHit.point, Quaternion.identity) as Transform);
 
 							Transform guiPiedras = Instantiate (piedras, Vector3.zero, Quaternion.identity) as Transform;
-							Ray posModelGUI_Piedras2 = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+							Ray posModelGUI_Piedras2 = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 							guiPiedras.position = posModelGUI_Piedras2.GetPoint (10f);
-							guiPiedras.up = component.transform.up;
-							guiPiedras.forward = component.transform.forward;
+							guiPiedras.up = cameraGUI.transform.up;
+							guiPiedras.forward = cameraGUI.transform.forward;
 							ParentObstacleIndicator (guiPiedras);
 
 							// The type is written as the enum name. These names must match the
@@ -262,17 +259,17 @@ public class Modificando : MonoBehaviour {
 					break;
 				// Entrando a Conos
 				case SceneManagerRoad.AccionesConCamino.CONOS:
-					Ray posModelGUI_Conos = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+					Ray posModelGUI_Conos = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 					conos.position = posModelGUI_Conos.GetPoint(10f);
 					if (Input.GetMouseButtonUp (0)) {
 						if (Physics.Raycast (ray, out raycastHit, 1E+06f, layerCamino)) {
 							ParentAndStoreObstacle (Instantiate (prefabConos, raycastHit.point, Quaternion.identity) as Transform);
 
 							Transform guiConos = Instantiate (conos, Vector3.zero, Quaternion.identity) as Transform;
-							Ray posModelGUI_Conos2 = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+							Ray posModelGUI_Conos2 = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 							guiConos.position = posModelGUI_Conos2.GetPoint (10f);
-							guiConos.up = component.transform.up;
-							guiConos.forward = component.transform.forward;
+							guiConos.up = cameraGUI.transform.up;
+							guiConos.forward = cameraGUI.transform.forward;
 							ParentObstacleIndicator (guiConos);
 
 							JsonObstaculos (raycastHit.point, SceneManagerRoad.instance.accion.ToString ());
@@ -285,17 +282,17 @@ public class Modificando : MonoBehaviour {
 					break;
 				// Entrando a Rampa
 				case SceneManagerRoad.AccionesConCamino.RAMPA:
-					Ray posModelGUI_Rampa = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+					Ray posModelGUI_Rampa = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 					rampa.position = posModelGUI_Rampa.GetPoint(10f);
 					if (Input.GetMouseButtonUp (0)) {
 						if (Physics.Raycast (ray, out raycastHit, 1E+06f, layerCamino)) {
 							ParentAndStoreObstacle (Instantiate (prefabRampa, raycastHit.point, Quaternion.identity) as Transform);
 
 							Transform guiRampa = Instantiate (rampa, Vector3.zero, Quaternion.identity) as Transform;
-							Ray posModelGUI_Rampa2 = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+							Ray posModelGUI_Rampa2 = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 							guiRampa.position = posModelGUI_Rampa2.GetPoint(10f);
-							guiRampa.up = component.transform.up;
-							guiRampa.forward = component.transform.forward;
+							guiRampa.up = cameraGUI.transform.up;
+							guiRampa.forward = cameraGUI.transform.forward;
 							ParentObstacleIndicator (guiRampa);
 
 							JsonObstaculos (raycastHit.point, SceneManagerRoad.instance.accion.ToString ());
@@ -308,17 +305,17 @@ public class Modificando : MonoBehaviour {
 					break;
 				// Entrando a Troncos
 				case SceneManagerRoad.AccionesConCamino.TRONCO:
-					Ray posModelGUI_Troncos = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+					Ray posModelGUI_Troncos = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 					troncos.position = posModelGUI_Troncos.GetPoint(10f);
 					if (Input.GetMouseButtonUp (0)) {
 						if (Physics.Raycast (ray, out raycastHit, 1E+06f, layerCamino)) {
 							ParentAndStoreObstacle (Instantiate (prefabTroncos, raycastHit.point, Quaternion.identity) as Transform);
 
 							Transform guiTroncos = Instantiate (troncos, Vector3.zero, Quaternion.identity) as Transform; 
-							Ray posModelGUI_Troncos2 = component.ViewportPointToRay (component.WorldToViewportPoint (raycastHit.point));
+							Ray posModelGUI_Troncos2 = cameraGUI.ViewportPointToRay (cameraGUI.WorldToViewportPoint (raycastHit.point));
 							guiTroncos.position = posModelGUI_Troncos2.GetPoint(10f);
-							guiTroncos.up = component.transform.up;
-							guiTroncos.forward = component.transform.forward;
+							guiTroncos.up = cameraGUI.transform.up;
+							guiTroncos.forward = cameraGUI.transform.forward;
 							ParentObstacleIndicator (guiTroncos);
 
 							JsonObstaculos (raycastHit.point, SceneManagerRoad.instance.accion.ToString ());
