@@ -12,7 +12,7 @@ public class CreatePoints : MonoBehaviour {
 		private RoadObjectScript script;
 		private Camera cameraSecond;
 		private bool terminoCamino;
-		private int i;
+		private int noDePuntos;
 		public AudioClip constructionClip;
 		private static int outterCount;
 		private static int innerCount;
@@ -42,22 +42,22 @@ public class CreatePoints : MonoBehaviour {
 				var rayCarretera = cameraSecond.ScreenPointToRay(Input.mousePosition);
 			
 				// A click that hits nothing within 10000 units adds no point and does not advance
-				// i.
+				// noDePuntos.
 				if(Physics.Raycast(rayCarretera, out hitCarretera, 10000)) {
-						i++;
+						noDePuntos++;
 					
 						Debug.Log("Corriendo fuera de WebPlayer");
 						//Creamos el punto, este le pasa los datos al editor y crea el roadsegment
 						this.script.CreateNewRoadPoint(hitCarretera.point);
 						// The first two points are stored on SceneManagerRoad. From the third
 						// point on, the road object is rebuilt after every new point.
-						if(i == 1){
+						if(noDePuntos == 1){
 								SceneManagerRoad.instance.primerPunto = hitCarretera.point;
 							}
-						if(i == 2){
+						if(noDePuntos == 2){
 								SceneManagerRoad.instance.segundoPunto = hitCarretera.point;
 							}
-						if(i > 2){
+						if(noDePuntos > 2){
 								script.roadScript.RoadObject (1, 0, "", true);
 							}
 						Debug.Log("IMPORTANTE: Cambiar de plataforma ( PC o iOS ) para correrlo creando la pista");
@@ -130,8 +130,7 @@ public class CreatePoints : MonoBehaviour {
 	/// </summary>
 	public void CreateSlicedBoundaries()
 	{
-		Mesh baseMesh = null;
-		baseMesh = (FindObjectOfType(typeof(SplinePathMeshBuilder)) as SplinePathMeshBuilder).gameObject.GetComponent<MeshFilter>().sharedMesh;
+		Mesh baseMesh = (FindObjectOfType(typeof(SplinePathMeshBuilder)) as SplinePathMeshBuilder).gameObject.GetComponent<MeshFilter>().sharedMesh;
 		int lastVertex = baseMesh.vertexCount; 
 		float distance = 5;
 		float collected = 0;
@@ -148,7 +147,6 @@ public class CreatePoints : MonoBehaviour {
 			// remain.
 			if (collected > distance || i == lastVertex) 
 			{
-				GameObject center = GameObject.Find("MouseBuilderPath");
 				CreateSlices (lastSliceIndex, i, baseMesh.vertices);
 				lastSliceIndex = i;
 				collected = 0.0f;
@@ -172,7 +170,7 @@ public class CreatePoints : MonoBehaviour {
 	}
 	
 	// Creates outter wall collider for meshes
-	private static void CreateOutterColliders (Vector3 offset, Vector3 start)
+	private static void CreateOutterColliders (Vector3 end, Vector3 start)
 	{
 		// The counters are static, so slice names keep increasing across calls and stay unique.
 		outterCount++;
@@ -184,9 +182,9 @@ public class CreatePoints : MonoBehaviour {
 		
 		// normal is the edge direction turned 90 degrees about Y. The wall sits 9 to 12 units (3
 		// to 4 thicknesses) off the edge, from 10 below to 10 above it.
-		Vector3 normal = Quaternion.Euler (0, -90, 0) * (offset-start).normalized;
-		Vector3 diff = (offset - start);
-		Vector3 backdiff = (start - offset);
+		Vector3 normal = Quaternion.Euler (0, -90, 0) * (end-start).normalized;
+		Vector3 diff = (end - start);
+		Vector3 backdiff = (start - end);
 		// Each end is pushed out by 20% of the segment length so neighbouring slices overlap. A
 		// 5-unit segment yields a 7-unit wall.
 		float var = .2f;
@@ -197,14 +195,14 @@ public class CreatePoints : MonoBehaviour {
 		{
 			// down
 			start + normal * wallThickness * 3 -  Vector3.up * wallHeight + backdiff * var,
-			offset + normal * wallThickness * 3 - Vector3.up * wallHeight + diff * var,
-			offset + normal * wallThickness * 4 - Vector3.up * wallHeight + diff * var,
+			end + normal * wallThickness * 3 - Vector3.up * wallHeight + diff * var,
+			end + normal * wallThickness * 4 - Vector3.up * wallHeight + diff * var,
 			start + normal * wallThickness * 4 - Vector3.up * wallHeight + backdiff * var,
 			
 			// up
 			start + Vector3.up * wallHeight + normal * wallThickness * 3 + backdiff * var,
-			offset + Vector3.up * wallHeight + normal * wallThickness * 3 + diff * var,
-			offset + Vector3.up * wallHeight + normal * wallThickness * 4 + diff * var,
+			end + Vector3.up * wallHeight + normal * wallThickness * 3 + diff * var,
+			end + Vector3.up * wallHeight + normal * wallThickness * 4 + diff * var,
 			start + Vector3.up * wallHeight + normal * wallThickness * 4 + backdiff * var,
 		};
 		
@@ -228,7 +226,7 @@ public class CreatePoints : MonoBehaviour {
 		newWall.GetComponent<MeshCollider>().convex = true;
 	}
 	
-	private static void CreateInnerColliders (Vector3 offset, Vector3 start)
+	private static void CreateInnerColliders (Vector3 end, Vector3 start)
 	{
 		innerCount++;
 		GameObject newWall = new GameObject("inner_slice_" + innerCount);
@@ -237,23 +235,23 @@ public class CreatePoints : MonoBehaviour {
 		Mesh newMesh = newWall.AddComponent<MeshFilter>().mesh;
 
 		// This turns the opposite way from the outer wall, which mirrors the box.
-		Vector3 normal = Quaternion.Euler (0, 90, 0) * (offset-start).normalized;
-		Vector3 diff = (offset - start);
-		Vector3 backdiff = (start - offset);
+		Vector3 normal = Quaternion.Euler (0, 90, 0) * (end-start).normalized;
+		Vector3 diff = (end - start);
+		Vector3 backdiff = (start - end);
 		float var = .2f;
 
 		Vector3[] Verts = new Vector3[8]
 		{
 			// down
 			start + normal * wallThickness * 3 -  Vector3.up * wallHeight + backdiff * var,
-			offset + normal * wallThickness * 3 - Vector3.up * wallHeight + diff * var,
-			offset + normal * wallThickness * 4 - Vector3.up * wallHeight + diff * var,
+			end + normal * wallThickness * 3 - Vector3.up * wallHeight + diff * var,
+			end + normal * wallThickness * 4 - Vector3.up * wallHeight + diff * var,
 			start + normal * wallThickness * 4 - Vector3.up * wallHeight + backdiff * var,
 			
 			// up
 			start + Vector3.up * wallHeight + normal * wallThickness * 3 + backdiff * var,
-			offset + Vector3.up * wallHeight + normal * wallThickness * 3 + diff * var,
-			offset + Vector3.up * wallHeight + normal * wallThickness * 4 + diff * var,
+			end + Vector3.up * wallHeight + normal * wallThickness * 3 + diff * var,
+			end + Vector3.up * wallHeight + normal * wallThickness * 4 + diff * var,
 			start + Vector3.up * wallHeight + normal * wallThickness * 4 + backdiff * var,
 		};
 		
@@ -322,7 +320,7 @@ public class CreatePoints : MonoBehaviour {
 		// (i+1)/5, wrapped with % 1 for positions.
 		int dinero = PlayerPrefs.GetInt("Dinero", 0);
 		print ("money multiplier: " + dinero);
-		int checkpointOffset = 0;
+		int coinOffset = 0;
 		int maxIter = 5;
 		float coinWidth = (Resources.Load ("Moneda_Si", typeof(Transform)) as Transform).renderer.bounds.extents.x;
 		CurvySpline spline = GameObject.Find("MouseBuilderSpline").GetComponent<CurvySpline>();
@@ -331,28 +329,28 @@ public class CreatePoints : MonoBehaviour {
 			Vector3 lastV3Position = spline.Interpolate (i/5f);
 			bool creatingInitial = true;
 			int rand = Random.Range(0, 100);
-			float forwardLength = 0;
+			float sideOffset = 0;
 			// 45% of groups sit 4 to 9 units to one side, 45% to the other side, and 10% on the
 			// centre line.
 			if(rand >=0 && rand < 45)
 			{
-					forwardLength = Random.Range(-9.0f, -4.0f);
+					sideOffset = Random.Range(-9.0f, -4.0f);
 				}
 			else if(rand >=45 && rand < 90)
 			{
-					forwardLength = Random.Range(9.0f, 4.0f);
+					sideOffset = Random.Range(9.0f, 4.0f);
 				}
 			else
 			{
-					forwardLength = 0;
+					sideOffset = 0;
 				}
 			float distanceY = 1.3f;
-			checkpointOffset = 0;
+			coinOffset = 0;
 				// Steps of 0.0001 make 2000 samples per group.
 				for(float ft = i/5f; ft < (i+1)/5f; ft+= .0001f)
 				{
 					// After six coins (offsets 0 to 5), the rest of the group is skipped.
-					if(checkpointOffset > maxIter)
+					if(coinOffset > maxIter)
 					{
 							continue;
 					}
@@ -368,14 +366,14 @@ public class CreatePoints : MonoBehaviour {
 							Vector3 orto = (Quaternion.Euler(0, 90, 0) * new Vector3(tangent.x, 0, tangent.z)).normalized;
 
 							bool correct = true;
-							Transform flecha = Instantiate((Resources.Load("Moneda_Si", typeof(Transform)) as Transform), spline.Interpolate (ft%1) + orto*forwardLength + Vector3.up, Quaternion.identity) as Transform;
-							flecha.name = "Coin_" + i + "_" + checkpointOffset;
-							print("Creating coin: " + flecha.name);
-							(FindObjectOfType(typeof(Modificando)) as Modificando).ParentAndStoreObstacle(flecha);
-							checkpointOffset++;
+							Transform moneda = Instantiate((Resources.Load("Moneda_Si", typeof(Transform)) as Transform), spline.Interpolate (ft%1) + orto*sideOffset + Vector3.up, Quaternion.identity) as Transform;
+							moneda.name = "Coin_" + i + "_" + coinOffset;
+							print("Creating coin: " + moneda.name);
+							(FindObjectOfType(typeof(Modificando)) as Modificando).ParentAndStoreObstacle(moneda);
+							coinOffset++;
 							lastV3Position = spline.Interpolate (ft % 1);
 							//Checamos que la moneda no caiga en una rampa
-							Ray ray = new Ray(flecha.transform.position, Vector3.down);
+							Ray ray = new Ray(moneda.transform.position, Vector3.down);
 							// Rays start one unit above the spline and reach 20 units down. A
 							// ramp, log or cone below, or no terrain, drops the coin; otherwise it
 							// rests 1.3 above the terrain hit.
@@ -399,9 +397,9 @@ public class CreatePoints : MonoBehaviour {
 									}
 								}
 							if(generaMoneda && hayTerreno){
-									flecha.transform.position = terrainPos + distanceY*Vector3.up;
+									moneda.transform.position = terrainPos + distanceY*Vector3.up;
 								}else{
-										DestroyImmediate(flecha.gameObject);
+										DestroyImmediate(moneda.gameObject);
 									}
 						}
 				}
@@ -497,13 +495,13 @@ public class CreatePoints : MonoBehaviour {
 		lastF = 0;
 		carSpline.TF = 0;
 		float f = 0;
-		Vector3 temp = carSpline.GetSplinePositionByInterpolation(out f, .02f);
+		Vector3 lastPosition = carSpline.GetSplinePositionByInterpolation(out f, .02f);
 		while(f < .99 && lastF <= f)
 		{
 			lastF = f;
 			Vector3 currentPosition = carSpline.GetSplinePositionByInterpolation(out f, .02f);
 			
-			Vector3 turnDiff = currentPosition - temp;
+			Vector3 turnDiff = currentPosition - lastPosition;
 			// A turn is an x jump of more than 7 units between samples.
 			if(turnDiff.x > turnThreshold)
 			{
@@ -513,7 +511,7 @@ public class CreatePoints : MonoBehaviour {
 			{
 				CastTurn ("left", currentPosition, turnDiff.normalized);
 			}
-			temp = currentPosition;
+			lastPosition = currentPosition;
 		}
 	}
 
@@ -699,7 +697,7 @@ public class CreatePoints : MonoBehaviour {
 			if(y > highestY)
 				highestY = y;
 		}
-		public void AddVertex(Vector2 vertex, int position)
+		public void AddVertex(Vector3 vertex, int position)
 		{
 			verticesList.Add (vertex);
 			verticesPositionList.Add (position); 
@@ -728,12 +726,11 @@ public class CreatePoints : MonoBehaviour {
 
 				Vector3[] Verts = new Vector3[MAX_WALL_VERTICES];
 				Vector2[] UVs = new Vector2[MAX_WALL_VERTICES];
-				int[] Tris;
-				Tris = new int[(MAX_WALL_VERTICES - 2) * 3];
+				int[] Tris = new int[(MAX_WALL_VERTICES - 2) * 3];
 
 				// Centres 110 road vertices on the wall's first vertex; the +1 moves to odd
 				// indices, the other edge. A first vertex of 400 gives 291 through 509.
-				int startingVertex = (((int)(wall.verticesPositionList[0] ) - MAX_WALL_VERTICES/2) + 1) % sourceMesh.vertices.Length;
+				int startingVertex = ((wall.verticesPositionList[0] - MAX_WALL_VERTICES/2) + 1) % sourceMesh.vertices.Length;
 				for (int i = 0; i < MAX_WALL_VERTICES; i += 2)
 				{
 					int currentVertex = (startingVertex + i) % sourceMesh.vertices.Length;
@@ -757,8 +754,8 @@ public class CreatePoints : MonoBehaviour {
 				{
 					// u runs from 0 to about 0.99 along the wall, and v from 0 at the bottom to 1
 					// at the top.
-					UVs[i] = new Vector2((float)i/(float)(2 * 110), 0);
-					UVs[i+1] = new Vector2((float)i/(float)(2 * 110), 1);
+					UVs[i] = new Vector2((float)i/MAX_WALL_VERTICES, 0);
+					UVs[i+1] = new Vector2((float)i/MAX_WALL_VERTICES, 1);
 				}
 				customMesh.vertices = Verts;
 				customMesh.triangles = Tris;
