@@ -69,7 +69,7 @@ public class AdaptiveMesh : MonoBehaviour
 			var sqVert2Vert = (baseMesh.vertices[i % baseMesh.vertices.Length] - srcVertex).sqrMagnitude;
 			// This is the left-to-right offset of the current pair. Adding it to any point on the
 			// left edge gives the matching point on the right edge.
-			var middleVertex = baseMesh.vertices[i - 1] - srcVertex;;
+			var widthVector = baseMesh.vertices[i - 1] - srcVertex;
 			if (sqVert2Vert > MIN_SQ_VERT2VERT_DISTANCE)
 			{
 				float lerpFrac = 0.0f,vertMagnitude = (baseMesh.vertices[i % baseMesh.vertices.Length] - srcVertex).magnitude;
@@ -80,7 +80,7 @@ public class AdaptiveMesh : MonoBehaviour
 				while (lerpFrac < 1.0f)
 				{
 					var newVert = Vector3.Lerp(srcVertex, baseMesh.vertices[i % baseMesh.vertices.Length], lerpFrac);
-					var newVertBasis = newVert + middleVertex;
+					var newVertBasis = newVert + widthVector;
 					AddColumns(newVert, newVertBasis, newVertices, offset: 0f);
 					lerpFrac += lerpFracStep;
 				}
@@ -88,7 +88,7 @@ public class AdaptiveMesh : MonoBehaviour
 			else
 			{
 				// Short segments add a single row instead of being subdivided.
-				AddColumns(srcVertex, srcVertex + middleVertex, newVertices, offset: 0f);
+				AddColumns(srcVertex, srcVertex + widthVector, newVertices, offset: 0f);
 			}
 
 			srcVertex = baseMesh.vertices[i % baseMesh.vertices.Length];
@@ -241,7 +241,7 @@ public class AdaptiveMesh : MonoBehaviour
 				// vertex, beyond its pair partner, so the prop lands outside the road.
 				RaycastHit[] hits = Physics.RaycastAll(baseMesh.vertices[i] + transform.position + direction * magnitud * 1.3f + Vector3.up * pivotYOffset, Vector3.down, 1000); 
 				
-				bool validSpot = false;
+				bool spotTaken = false;
 				RaycastHit floorHit = new RaycastHit();
 				foreach (RaycastHit hit in hits) 
 				{
@@ -250,17 +250,17 @@ public class AdaptiveMesh : MonoBehaviour
 					// Otherwise the last terrain hit gives the ground point.
 					if (hitLayer == "Water" || hitLayer == "Vegetation" || hitLayer == "Car") 
 					{  
-						validSpot = true;
+						spotTaken = true;
 					}
 					else if (hitLayer == "Terrain")
 						floorHit = hit;
 				}
-				if (!validSpot && floorHit.collider != null)
+				if (!spotTaken && floorHit.collider != null)
 				{
 					// floorHit has a collider only when terrain was hit, so a spot off the terrain
 					// gets no prop.
 					UnityEngine.Object prop = Resources.Load(props[UnityEngine.Random.Range(0, props.Length)]);
-					System.Object instance = Instantiate(prop, floorHit.point, Quaternion.identity);
+					Instantiate(prop, floorHit.point, Quaternion.identity);
 				}
 			}
 			else 
@@ -270,23 +270,23 @@ public class AdaptiveMesh : MonoBehaviour
 				direction.Normalize();
 				RaycastHit[] hits = Physics.RaycastAll(baseMesh.vertices[i] + transform.position + direction * magnitud * 1.3f + Vector3.up * pivotYOffset, Vector3.down, 1000); 
 				
-				bool validSpot = false;
+				bool spotTaken = false;
 				RaycastHit floorHit = new RaycastHit();
 				foreach (RaycastHit hit in hits) 
 				{
 					string hitLayer =  LayerMask.LayerToName(hit.collider.gameObject.layer);
 					if (hitLayer == "Water" || hitLayer == "Vegetation" || hitLayer == "Car") 
 					{  
-						validSpot = true;
+						spotTaken = true;
 					}
 					else if (hitLayer == "Terrain")
 						floorHit = hit;
 				}
-				if (!validSpot && floorHit.collider != null)
+				if (!spotTaken && floorHit.collider != null)
 				{
 					
 					UnityEngine.Object prop = Resources.Load(props[UnityEngine.Random.Range(0, props.Length)]);
-					System.Object instance = Instantiate(prop, floorHit.point, Quaternion.identity);
+					Instantiate(prop, floorHit.point, Quaternion.identity);
 				}
 			}
 		}
