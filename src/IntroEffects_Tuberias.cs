@@ -316,7 +316,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
         switch (effect)
         {
             case Effect.GLITCH:
-                OnInitialize += InitializeGlith;
+                OnInitialize += InitializeGlitch;
                 break;
             case Effect.LINEAR_EASE:
                 OnInitialize += InitializeLinearEase;
@@ -428,7 +428,6 @@ public class IntroEffects_Tuberias : MonoBehaviour
      
         if (inverseSmoothEaseArgs.isEffectLocal == true)
         {
-            Vector3 transformRelativeDirection = myTransform.TransformDirection(smoothEaseArgs.direction);
             // currentVelocity lives in the args so SmoothDamp keeps its state across frames.
             // easeTime is the approximate time to arrive.
             myTransform.position = Vector3.SmoothDamp(myTransform.position, initialPosition, ref inverseSmoothEaseArgs.currentVelocity, inverseSmoothEaseArgs.easeTime);
@@ -528,7 +527,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
             myTransform.position = Vector3.Lerp(initialPosition, initialPosition + linearEaseArgs.direction * linearEaseArgs.easeLength, linearEaseArgs.deltaTime);
         }
         
-        //(LAST FIX) after the ease ended, call show off & and reassign my position as my last position       
+        //after the ease ended, call show off & and reassign my position as my last position       
         if (linearEaseArgs.deltaTime > 1)
         {
             if (showOffOnEndingEffect == true)
@@ -554,8 +553,8 @@ public class IntroEffects_Tuberias : MonoBehaviour
     }
     #endregion
 
-    #region Glith
-    void InitializeGlith()
+    #region Glitch
+    void InitializeGlitch()
     {
         dir = true;
         degradado = .5f;
@@ -666,10 +665,10 @@ public class IntroEffects_Tuberias : MonoBehaviour
         // The run ends once the object passes the destination along the cached direction, so it
         // may overshoot by up to one frame's step. With easeLength 100 at 60 fps, that is under one
         // unit.
-        Vector3 dummyVector = (myTransform.position - Vector3Object.ToVector3(destination));
-        Vector3 dummyVector2 = accelerationEaseArgs.easeLength * -transformRelativeDirection;
+        Vector3 fromDestination = (myTransform.position - Vector3Object.ToVector3(destination));
+        Vector3 backwardVector = accelerationEaseArgs.easeLength * -transformRelativeDirection;
         //Cuando el vector apunta en dirección contraria a la que era en un inicio, entonces se termina el efecto
-        if ((Vector3.Dot(dummyVector, dummyVector2) < 0) && showOffOnEndingEffect == true)
+        if ((Vector3.Dot(fromDestination, backwardVector) < 0) && showOffOnEndingEffect == true)
         {
             ShowOff();
         }
@@ -896,7 +895,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
             switch (effect)
             {
                 case Effect.GLITCH:
-                    OnInitialize += InitializeGlith;
+                    OnInitialize += InitializeGlitch;
                     break;
                 case Effect.LINEAR_EASE:
                     OnInitialize += InitializeLinearEase;
