@@ -47,10 +47,10 @@ public class PropiedadesIniciales : MonoBehaviour {
 	public void AlignToFloorOnly(Transform trans) {
 		trans.position += Vector3.up * 8;
 		RaycastHit hit;
-		int layer1 = LayerMask.NameToLayer("Terrain");
-		int layerMask1 = 1 << layer1;
+		int terrainLayer = LayerMask.NameToLayer("Terrain");
+		int terrainMask = 1 << terrainLayer;
 
-		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, layerMask1)) {
+		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, terrainMask)) {
 			trans.position = hit.point;
 		} else {
 			DestroyImmediate(trans.gameObject);
@@ -65,12 +65,12 @@ public class PropiedadesIniciales : MonoBehaviour {
 		trans.position += Vector3.up * 50;
 		float offsetY = 1;
 		RaycastHit hit;
-		int layer1 = LayerMask.NameToLayer("Terrain");
-		int layer2 = LayerMask.NameToLayer("Obstacles");
-		int layerMask1 = 1 << layer1;
-		int layerMask2 = 1 << layer2;
-		int finalMask = layerMask1 | layerMask2;
-		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, finalMask)) {
+		int terrainLayer = LayerMask.NameToLayer("Terrain");
+		int obstaclesLayer = LayerMask.NameToLayer("Obstacles");
+		int terrainMask = 1 << terrainLayer;
+		int obstaclesMask = 1 << obstaclesLayer;
+		int layerMask = terrainMask | obstaclesMask;
+		if (Physics.Raycast (trans.position, Vector3.down, out hit, 50, layerMask)) {
 			trans.position = hit.point + (Vector3.up * offsetY);
 		}
 	}

@@ -17,16 +17,16 @@ public class RestarSumarPuntos : MonoBehaviour {
 	public void AlignCoinToFloor(){
 		float offsetY = 1.5f;
 		RaycastHit hit;
-		int layer1 = LayerMask.NameToLayer("Terrain");
-		int layerMask1 = 1 << layer1;
+		int terrainLayer = LayerMask.NameToLayer("Terrain");
+		int terrainMask = 1 << terrainLayer;
 		float escalaTunel = 0.9f;
 		
 		// If terrain lies within 50 units below a point 0.9 units down along local up, the coin
 		// stays where it is. Only otherwise is it recast from 8 units up and set 1.5 units above
 		// the hit.
-		if (Physics.Raycast (transform.position - (transform.up * escalaTunel), -transform.up, out hit, 50, layerMask1)){
+		if (Physics.Raycast (transform.position - (transform.up * escalaTunel), -transform.up, out hit, 50, terrainMask)){
 			
-		} else if(Physics.Raycast (transform.position + (transform.up * 8), -transform.up, out hit, 50, layerMask1)){
+		} else if(Physics.Raycast (transform.position + (transform.up * 8), -transform.up, out hit, 50, terrainMask)){
 			transform.position = hit.point + (transform.up * offsetY);
 		}
 	}
@@ -37,9 +37,9 @@ public class RestarSumarPuntos : MonoBehaviour {
 		transform.position += Vector3.up * 8;
 		float offsetY = 1.5f;
 		RaycastHit hit;
-		int layer1 = LayerMask.NameToLayer("Terrain");
-		int layerMask1 = 1 << layer1;
-		if (Physics.Raycast (transform.position, Vector3.down, out hit, 50, layerMask1)){
+		int terrainLayer = LayerMask.NameToLayer("Terrain");
+		int terrainMask = 1 << terrainLayer;
+		if (Physics.Raycast (transform.position, Vector3.down, out hit, 50, terrainMask)){
 			transform.position = hit.point + (Vector3.up * offsetY);
 		}
 	}
