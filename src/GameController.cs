@@ -206,14 +206,14 @@ public class GameController : MonoBehaviour {
 				instance.monedasAgarradas = int.Parse(((IDictionary)((IList)jsonDiccAvances["usuario"])[0])["puntos_obten_ios"].ToString());
 				if(instance.monedasNuevoRecord != 0 || instance.monedasJugada != 0 || instance.monedasAgarradas != 0){
 					//pido al servidor borrar los avances ya cobrados
-					string setAvancesAndBorrarRequest = References.baseURL + "unity_avances_borrar_ios.php?id=" + jsonDiccConsIniWeb["id"].ToString();
-					WWW setAvancesAndBorrar = WebRequest.instance.GET(setAvancesAndBorrarRequest);
-					Debug.Log (" *** BORRAR ANDROID : --> URL: " + setAvancesAndBorrarRequest );
-					while (!setAvancesAndBorrar.isDone)
+					string setAvancesIosBorrarRequest = References.baseURL + "unity_avances_borrar_ios.php?id=" + jsonDiccConsIniWeb["id"].ToString();
+					WWW setAvancesIosBorrar = WebRequest.instance.GET(setAvancesIosBorrarRequest);
+					Debug.Log (" *** BORRAR ANDROID : --> URL: " + setAvancesIosBorrarRequest );
+					while (!setAvancesIosBorrar.isDone)
 					{
 						yield return null;
 					}
-					AplicarAvancesBorrados(setAvancesAndBorrar.text, "ios");
+					AplicarAvancesBorrados(setAvancesIosBorrar.text, "ios");
 				}
 				else{
 					SceneManagerIntro.instance.EstadoIdle();
