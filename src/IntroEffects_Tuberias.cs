@@ -892,36 +892,7 @@ public class IntroEffects_Tuberias : MonoBehaviour
         }
         else if (initializeOnStart == false && OnInitialize == null)
         {
-            switch (effect)
-            {
-                case Effect.GLITCH:
-                    OnInitialize += InitializeGlitch;
-                    break;
-                case Effect.LINEAR_EASE:
-                    OnInitialize += InitializeLinearEase;
-                    break;
-                case Effect.SMOOTH_EASE:
-                    OnInitialize += InitializeSmoothEase;
-                    break;
-                case Effect.INVERSE_SMOOTH_EASE:
-                    OnInitialize += InitializeInverseSmoothEase;
-                    break;
-                case Effect.ACCELERATION_EASE:
-                    OnInitialize += InitializeAccelerationEase;
-                    break;     
-                case Effect.POP_FADE:
-                    OnInitialize += InitializePopFade;
-                    break;
-                case Effect.SHRINK:
-                    OnInitialize += InitializeShrink;
-                    break;
-                case Effect.POP:
-                    OnInitialize += InitializePop;
-                    break;
-                case Effect.SHRINK_POP:
-                    OnInitialize += InitializeShrinkPop;
-                    break;
-            }
+            SelectEffect();
 
             if (OnInitialize != null)
             {
